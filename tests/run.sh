@@ -1,7 +1,7 @@
 #!/bin/bash
 # Builds Setup.exe and runs it under Mono, HOME in a temporary folder; the last line is "N passed, N failed".
 cd "$(dirname "$0")/.."; t=$(mktemp -d); export HOME=$t XDG_DATA_HOME=$t/data; pass=0 fail=0
-parent="$t/data/Bluefield Apps/rd-espana" app="$t/data/Bluefield Apps/rd-espana/QA-app"
+parent="$t/data/Bluefield Apps/rd-espana" app="$parent/QA-app"
 # ok EXIT EXPECTED NAME CONDITION
 ok() { if [ "$1" = "$2" ] && eval "$4"; then pass=$((pass+1)); else fail=$((fail+1)); echo "FAIL: $3 (exit $1)"; fi; }
 # build DIR [ENTRY...]: Setup.exe in $t/DIR, with a payload of the given entries, or else the stubs one
