@@ -26,6 +26,7 @@ internal class Setup {
    // The new copy is moved back out before the backup returns, since Directory.Move cannot land on
    // an existing "QA-app"; a shortcut failure also rolls back.
    try { Directory.Move(stage,final); Shortcut(final); } catch { if(Directory.Exists(final)) Directory.Move(final,stage); if(had) Directory.Move(backup,final); throw; }
+   if(had) Directory.Delete(backup,true);
    if(!silent) MessageBox.Show("RD España GOLD QA installed. Desktop shortcut created.",Brand,MessageBoxButtons.OK,MessageBoxIcon.Information);
    return 0;
   } catch(Exception ex) { if(!silent && !test) MessageBox.Show(ex.Message,"RD España QA",MessageBoxButtons.OK,MessageBoxIcon.Error); return 1; }
